@@ -270,7 +270,7 @@ public class GeneralPlayVideoClip : MonoBehaviour
 			GameManager.DoingGameOver = false;
 			Application.LoadLevel(GameManager.instance.GameOverScene);
 
-			if (Define.CurrentGame == Define.CurrentGameType.DRAGONS_LAIR){
+			if (Define.CurrentGame == Define.CurrentGameType.DRAGONS_LAIR_1){
 				if (Define.bumblingIntact)
 				{
 					AchievementsMananger.CompletedAchievement(1);
@@ -296,7 +296,7 @@ public class GeneralPlayVideoClip : MonoBehaviour
 					var respawnScene = VideoImporter.GetSceneRoot(this.NextScene);
 					VideoImporter.CreateNextScene(NextScene, false, GameManager.FlippedScenes.ContainsKey(respawnScene) ? GameManager.FlippedScenes[respawnScene] : false);
 				}
-				else if(Define.CurrentGame == Define.CurrentGameType.DRAGONS_LAIR)
+				else if(Define.CurrentGame == Define.CurrentGameType.DRAGONS_LAIR_1)
 				{
 					if (GameManager.CurrentGameMode == GameManager.GameMode.HOME_MODE && VideoImporter.DoingXMLSceneList){
 						GameManager.CurrentSceneName = this.NextScene;

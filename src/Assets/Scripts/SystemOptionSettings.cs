@@ -1,0 +1,5 @@
+public class SystemOptionSettings
+{
+    // the move guide shows only the first move of an action
+    public static bool OnlyDisplayFirstActionInput = false;
+}
