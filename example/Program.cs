@@ -40,8 +40,9 @@ static class Program
 
         var lines = Console.In.ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
             .Select(line => line.Split(' ', StringSplitOptions.RemoveEmptyEntries))
-            .OrderBy(words => float.Parse(words[0], CultureInfo.InvariantCulture));
-        var player = new Queue<string[]>(lines);
+            .Select(words => (time: float.Parse(words[0], CultureInfo.InvariantCulture), words))
+            .OrderBy(line => line.time);
+        var player = new Queue<(float time, string[] words)>(lines);
 
         Application.LoadLevel(timingList ? "Build_TimingListScene" : "Game");
         string level = Application.loadedLevelName;
@@ -55,9 +56,9 @@ static class Program
         while (true)
         {
             Input.keys.Clear();
-            while (player.Count > 0 && float.Parse(player.Peek()[0], CultureInfo.InvariantCulture) <= Time.time)
+            while (player.Count > 0 && player.Peek().time <= Time.time)
             {
-                Give(player.Dequeue());
+                Give(player.Dequeue().words);
             }
             Host.RunFrame(FrameTime);
 
