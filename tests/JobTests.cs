@@ -39,6 +39,10 @@ public class JobTests
         Assert.Equal("S02 - Tentacles", Game.Playing);
         Assert.Equal(379, GameManager.instance.Score);
         Assert.Equal("S02 - Tentacles", File.ReadLines(Path.Combine(Game.Shipped, "savegame.txt")).First());
+
+        Game.Start(Define.CurrentGameType.DRAGONS_LAIR_1, new[] { Game.Scene("Intro", "A"), Game.Scene("A", "GAME_COMPLETE", Game.Move(Key.UP)) });
+        Game.Run(3.1f);
+        Assert.Equal("A", Game.Playing);
     }
 
     [Fact]

@@ -888,6 +888,8 @@ public class VideoController : MonoBehaviour
                 GameManager.IncreaseScore(clipData.actions[currentActionIndex].score);
             }
 
+            string goToSceneOnComplete = clipData.actions.Count > currentActionIndex ? clipData.actions[currentActionIndex].GoToSceneOnComplete : "NO_CLIP";
+
             if (Define.CurrentGame == Define.CurrentGameType.DRAGONS_LAIR_1 && GameManager.CurrentGameMode == GameManager.GameMode.PlayingTahoma)
             {
                 GameManager.PassedLastScene = true;
@@ -895,18 +897,18 @@ public class VideoController : MonoBehaviour
 
             if (VideoImporter.DoingXMLSceneList)
             {
-                VideoImporter.CreateNextScene(clipData.actions[currentActionIndex].GoToSceneOnComplete);
+                VideoImporter.CreateNextScene(goToSceneOnComplete);
             }
             else if (Define.CurrentGame == Define.CurrentGameType.DRAGONS_LAIR_1)
             {
                 GameManager.CurrentSceneName = GameManager.GetNextArcadeScene();
-                VideoImporter.CreateNextScene(clipData.actions[currentActionIndex].GoToSceneOnComplete != "GAME_COMPLETE" ? GameManager.CurrentSceneName : "GAME_COMPLETE");
+                VideoImporter.CreateNextScene(goToSceneOnComplete != "GAME_COMPLETE" ? GameManager.CurrentSceneName : "GAME_COMPLETE");
                 GameManager.SaveGame();
             }
             else if (Define.CurrentGame == Define.CurrentGameType.DRAGONS_LAIR_2)
             {
                 bool flipped = false;
-                string nextScene = clipData.actions[currentActionIndex].GoToSceneOnComplete;
+                string nextScene = goToSceneOnComplete;
 
                 if (nextScene != "8" && nextScene != "GAME_COMPLETE")
                 {
