@@ -970,7 +970,7 @@ public class VideoController : MonoBehaviour
 
                 if (curSceneNum > 100)
                 {
-                    curSceneNum = curSceneNum /= 100;
+                    curSceneNum /= 100;
                 }
 
                 if (curSceneNum == 24)
@@ -1040,7 +1040,7 @@ public class VideoController : MonoBehaviour
 
         if (Define.CurrentGame == Define.CurrentGameType.DRAGONS_LAIR_1)
         {
-            if (Define.CurrentGame == Define.CurrentGameType.DRAGONS_LAIR_1 && GameManager.CurrentGameMode == GameManager.GameMode.PlayingTahoma)
+            if (GameManager.CurrentGameMode == GameManager.GameMode.PlayingTahoma)
             {
                 GameManager.PassedLastScene = false;
             }
@@ -1096,7 +1096,7 @@ public class VideoController : MonoBehaviour
     {
         beingDestroyed = true;
 
-        UnityEngine.Object.Destroy(gameObject);
+        Destroy(gameObject);
 
         yield return 0;
     }
