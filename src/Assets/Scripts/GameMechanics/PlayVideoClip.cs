@@ -130,8 +130,7 @@ public class GeneralPlayVideoClip : MonoBehaviour
 				if (this.pauseOnComplete){
 					this.PauseWhenCompeleted();
 				} else {
-					bool Playing = this.Playing();
-					if (!Playing){
+					if (!this.Playing()){
 						this.OnFinishedPlayingVideoClip();
 						StartedPlaying = false;
 					}
@@ -180,8 +179,8 @@ public class GeneralPlayVideoClip : MonoBehaviour
 
 		if(!this.streamReady)
 		{
-
-			this.PlayedTheClip = this.LoadStream(this._texture.enabled = true);
+			this._texture.enabled = true;
+			this.PlayedTheClip = this.LoadStream(true);
 		}
 		else
 		{
