@@ -5,7 +5,7 @@ using Xunit;
 using Key = Define.ActionKeyType;
 using Level = GameManager.Diffculty;
 
-// the rules that the jobs rest on
+// the rules that the features rest on
 public class RuleTests
 {
     const string Death = "CurrentVideoClip_DragonsLair/S01D.mp4";

@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 using Key = Define.ActionKeyType;
 
-// one test a job of DESIGN.md, 1 to 12
-public class JobTests
+// one test for each thing the game does
+public class FeatureTests
 {
     const string Death = "CurrentVideoClip_DragonsLair/S01D.mp4";
 
